@@ -11,6 +11,7 @@ using GalaSoft.MvvmLight.Messaging;
 using CALBETOR.ICD;
 using CALBETOR.Integration.ICD;
 using CALBETOR.Integration.Messages;
+using CALBETOR.Utilities.Extensions;
 using CALBETOR.Utilities.Events;
 
 namespace CALBETOR.Integration.Controllers
@@ -485,13 +486,15 @@ namespace CALBETOR.Integration.Controllers
             // One reader per connection, used only on this loop's task.
             ICDReader reader = new ICDReader(tcpClient.GetStream());
 
-            // Read errors are reported and reading continues. Only a socket that reports not
-            // connected ends the loop.
+            // Read errors are reported and reading continues. The end of the stream, or a socket
+            // that reports not connected, ends the loop.
             while (tcpClient.Connected)
             {
                 try
                 {
                     object message = reader.Read();
+                    if (message == null)
+                        break; // the peer closed the connection
                     // Message types other than the four handled in ProcessIcdMessage are ignored.
                     ProcessIcdMessage(message);
                 }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using CALBETOR.ICD;
 using CALBETOR.Integration.App.Globalization;
 using CALBETOR.Integration.Controllers;
-using CALBETOR.Integration.Devices;
 using CALBETOR.Utilities.Events;
 
 namespace CALBETOR.Integration.App.Views

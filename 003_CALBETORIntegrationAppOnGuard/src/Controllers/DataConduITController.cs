@@ -183,14 +183,23 @@ namespace CALBETOR.Integration.App.OnGuard.Controllers
         
         /// <summary>
         /// A new scope and connection are opened for every event. No connection is cached between
-        /// sends.
+        /// sends. Each attempt reports the server's status.
         /// </summary>
         void SendIncomingEvent(DataConduITMessage message)
         {
-            var mc = GetManagementClass();
-            var inParams = mc.GetMethodParameters("SendIncomingEvent");
-            message.PopulateEventParameters(inParams);
-            mc.InvokeMethod("SendIncomingEvent", inParams, null);
+            try
+            {
+                var mc = GetManagementClass();
+                var inParams = mc.GetMethodParameters("SendIncomingEvent");
+                message.PopulateEventParameters(inParams);
+                mc.InvokeMethod("SendIncomingEvent", inParams, null);
+            }
+            catch
+            {
+                MessageBus.Send(new ServerConnectionStatusMessage(ServerConnectionStatus.Disconnected));
+                throw;
+            }
+            MessageBus.Send(new ServerConnectionStatusMessage(ServerConnectionStatus.Connected));
         }
 
         /// <summary>

@@ -223,13 +223,22 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
     private void SendIncomingEvent(XProtectMessage message)
     {
       // Opens a fresh connection for every event, with no reuse. An unreachable or unset server
-      // throws here, before anything is written.
-      var client = new TcpClient(ServerAddress, ServerPort);
-      // ASCII encoding replaces any non-ASCII characters in device names with '?'.
-      byte[] data = new ASCIIEncoding().GetBytes(message.Text);
+      // throws here, before anything is written. Each attempt reports the server's status.
+      try
+      {
+        var client = new TcpClient(ServerAddress, ServerPort);
+        // ASCII encoding replaces any non-ASCII characters in device names with '?'.
+        byte[] data = new ASCIIEncoding().GetBytes(message.Text);
 
-      client.GetStream().Write(data, 0, data.Length);
-      client.Close();
+        client.GetStream().Write(data, 0, data.Length);
+        client.Close();
+      }
+      catch
+      {
+        MessageBus.Send(new ServerConnectionStatusMessage(ServerConnectionStatus.Disconnected));
+        throw;
+      }
+      MessageBus.Send(new ServerConnectionStatusMessage(ServerConnectionStatus.Connected));
     }
 
     private void OnConnectXProtectServerMessage(ConnectXProtectServerMessage message)

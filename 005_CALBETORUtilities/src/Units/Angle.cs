@@ -90,7 +90,7 @@ namespace CALBETOR.Utilities.Units
         {
             // A TotalDegrees a hair below a whole number truncates downward. An angle meant as 30°
             // can then split as 29° 59′ and nearly 60″.
-            get { return (long)Math.Truncate(TotalDegrees); }
+            get { return (long)System.Math.Truncate(TotalDegrees); }
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace CALBETOR.Utilities.Units
         {
             // Truncation runs toward zero, so the parts of a negative angle carry its sign. For
             // -1.5°, Degrees is -1, Arcminutes -30 and Arcseconds 0.
-            get { return (int)Math.Truncate(ArcminutesPerDegree * (TotalDegrees - Degrees)); }
+            get { return (int)System.Math.Truncate(ArcminutesPerDegree * (TotalDegrees - Degrees)); }
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace CALBETOR.Utilities.Units
         {
             // The difference is not wrapped around the circle, so 359° and 1° are 358° apart. The
             // test is inclusive, and a negative epsilon never passes.
-            double delta = Math.Abs((this - other).m_Radians);
+            double delta = System.Math.Abs((this - other).m_Radians);
             return (delta <= epsilon.m_Radians);
         }
 

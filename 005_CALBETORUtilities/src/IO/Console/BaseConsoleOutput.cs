@@ -1,5 +1,4 @@
 using System;
-using CALBETOR.Utilities.Interfaces;
 
 namespace CALBETOR.Utilities.IO.Console
 {

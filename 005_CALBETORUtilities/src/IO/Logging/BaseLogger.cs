@@ -28,8 +28,8 @@ namespace CALBETOR.Utilities.IO.Logging {
     /// Example: 150 becomes 99, and -5 becomes 0.
     /// </summary>
     protected int ClampVerbosity(int value) {
-      value = Math.Min(value, MaxVerbosity);
-      value = Math.Max(value, MinVerbosity);
+      value = System.Math.Min(value, MaxVerbosity);
+      value = System.Math.Max(value, MinVerbosity);
       return value;
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using CALBETOR.Utilities.Configuration;
 using CALBETOR.Utilities.Units;
 
 namespace CALBETOR.Utilities.IO.Logging
