@@ -65,8 +65,9 @@ namespace CALBETOR.Integration.ICD
                     }
                     catch (InvalidOperationException ex)
                     {
-                        if (ex.InnerException is XmlException)
-                            m_XmlReader = null;
+                        var xmlError = ex.InnerException as XmlException;
+                        if (xmlError != null)
+                            throw xmlError;
                         throw new ICDSerializationException("Cannot read ICD message: " + name, ex);
                     }
                 }
