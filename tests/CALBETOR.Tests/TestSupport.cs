@@ -112,10 +112,11 @@ namespace CALBETOR.Tests
 
         private void Use(TcpClient client)
         {
-            m_Client = client;
-            m_Writer = new ICDWriter(client.GetStream());
+            var writer = new ICDWriter(client.GetStream());
             var reader = new ICDReader(client.GetStream());
-            Task.Factory.StartNew(() => ReadLoop(reader, m_Writer), TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(() => ReadLoop(reader, writer), TaskCreationOptions.LongRunning);
+            m_Writer = writer;
+            m_Client = client;
         }
 
         public bool IsConnected

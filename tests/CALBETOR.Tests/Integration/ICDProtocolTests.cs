@@ -60,20 +60,17 @@ namespace CALBETOR.Tests.Integration
         }
 
         [Fact]
-        public void XmlThatMapsToNoMessageIsASerializationErrorAndReadingGoesOn()
+        public void UnreadableElementsThrowAndReadingGoesOnWithTheNext()
         {
-            var reader = ReaderOf("<Bogus><x/></Bogus><DeviceStatusReport><Status><DeviceState>Melting</DeviceState></Status></DeviceStatusReport>" +
-                                  "<DeviceStatusReport><Status><DeviceState>ENABLED</DeviceState></Status></DeviceStatusReport>");
+            var reader = ReaderOf("<?xml version=\"1.0\"?><Bogus a='>'><x/></Bogus>\n" +
+                                  "<DeviceStatusReport><Status><DeviceState>Melting</DeviceState></Status></DeviceStatusReport>" +
+                                  "<DeviceStatusReport></Wrong><!-- <x> --><DeviceStatusReport><Status><DeviceState>ENABLED</DeviceState></Status></DeviceStatusReport>");
 
             Assert.Throws<ICDSerializationException>(() => reader.Read());
             Assert.Throws<ICDSerializationException>(() => reader.Read());
+            Assert.Throws<XmlException>(() => reader.Read());
             Assert.Equal(StateType.ENABLED, Assert.IsType<DeviceStatusReport>(reader.Read()).Status.DeviceState);
-        }
-
-        [Fact]
-        public void XmlThatIsNotWellFormedThrowsXmlException()
-        {
-            Assert.Throws<XmlException>(() => ReaderOf("<DeviceStatusReport></Wrong>").Read());
+            Assert.Null(reader.Read());
         }
 
         [Fact]
