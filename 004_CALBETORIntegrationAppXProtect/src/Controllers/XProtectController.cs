@@ -54,7 +54,7 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
         // Live events are sent without quotes; only the exported list is quoted.
         Text = GenerateEventString(apuName, zoneName, GetGenericEventName(message.EventName, isAPU), false);
 
-        ICDDeviceName = message.DeviceName;
+        ICDDeviceName = message.ICDDeviceName;
       }
 
       public static string GenerateEventString(string apuName, string zoneName, string eventName, bool addQuotes = true)
