@@ -47,9 +47,12 @@ namespace CALBETOR.Tests.HeadEnd
             }, TaskCreationOptions.LongRunning);
         }
 
-        public List<string> Received
+        /// <summary>
+        /// The texts received for one panel; events of other tests still queued may come too.
+        /// </summary>
+        public List<string> ReceivedFor(string panel)
         {
-            get { lock (m_Received) return m_Received.ToList(); }
+            lock (m_Received) return m_Received.Where(t => t.StartsWith(panel + ":")).ToList();
         }
 
         public void Dispose()
@@ -90,9 +93,9 @@ namespace CALBETOR.Tests.HeadEnd
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "North Fence", "APU1.Z1", "Secure"));
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Site A", "APU1", "Secure"));
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Site A", "APU1", "Communications Lost"));
-                Assert.True(Wait.Until(() => m_Server.Received.Count == 4));
-                Assert.Equal(new[] { "Site A:North Fence:ALARM", "Site A:North Fence:FAULTOFF", "Site A::TAMPEROFF", "Site A::COMMFAILON" }, m_Server.Received);
-                Assert.Equal(ServerConnectionStatus.Connected, status.WaitFor(m => true).status);
+                Assert.True(Wait.Until(() => m_Server.ReceivedFor("Site A").Count == 4));
+                Assert.Equal(new[] { "Site A:North Fence:ALARM", "Site A:North Fence:FAULTOFF", "Site A::TAMPEROFF", "Site A::COMMFAILON" }, m_Server.ReceivedFor("Site A"));
+                Assert.True(Wait.Until(() => status.All.Last().status == ServerConnectionStatus.Connected));
 
                 Messenger.Default.Send(new ConnectXProtectServerMessage("127.0.0.1", ClosedPort()));
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Z2", "APU1.Z2", "Fault"));
@@ -103,8 +106,8 @@ namespace CALBETOR.Tests.HeadEnd
 
                 Messenger.Default.Send(new ConnectXProtectServerMessage("127.0.0.1", m_Server.Port));
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Z2", "APU1.Z2", "Tamper"));
-                Assert.True(Wait.Until(() => m_Server.Received.Count == 5));
-                Assert.Equal("Site A:Z2:TAMPERON", m_Server.Received[4]);
+                Assert.True(Wait.Until(() => m_Server.ReceivedFor("Site A").Count == 5));
+                Assert.Equal("Site A:Z2:TAMPERON", m_Server.ReceivedFor("Site A")[4]);
                 Assert.True(Wait.Until(() => status.All.Last().status == ServerConnectionStatus.Connected));
             }
         }
@@ -112,10 +115,10 @@ namespace CALBETOR.Tests.HeadEnd
         [Fact]
         public void TestDeviceSendsTheTestEventsAtOnce()
         {
-            Messenger.Default.Send(new TestICDDeviceMessage("APU1", "Platform", failure => Assert.Fail(failure)));
+            Messenger.Default.Send(new TestICDDeviceMessage("XP1", "Platform", failure => Assert.Fail(failure)));
 
-            Assert.True(Wait.Until(() => m_Server.Received.Count == 4));
-            Assert.Equal(new[] { "APU1::COMMFAILON", "APU1::COMMFAILOFF", "APU1::", "APU1::" }, m_Server.Received);
+            Assert.True(Wait.Until(() => m_Server.ReceivedFor("XP1").Count == 4));
+            Assert.Equal(new[] { "XP1::COMMFAILON", "XP1::COMMFAILOFF", "XP1::", "XP1::" }, m_Server.ReceivedFor("XP1"));
         }
 
         [Fact]

@@ -74,10 +74,9 @@ namespace CALBETOR.Tests.Integration
         }
 
         [Fact]
-        public void EachProgramReadsItsStringsFromItsManifest()
+        public void TheWindowLibraryAndXProtectReadTheirStringsFromTheirManifests()
         {
             Assert.Equal("Total Devices: {0}", CALBETOR.Integration.App.Globalization.Resources.TotalDevicesStatusBarText_numDevices);
-            Assert.Equal("Password:", CALBETOR.Integration.App.OnGuard.Globalization.Resources.DataConduITPasswordLabel);
             Assert.Equal("Intrusions", CALBETOR.Integration.App.XProtect.Globalization.Resources.ExportListIntrusionsHeader);
         }
     }

@@ -2,10 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security;
-using CALBETOR.Integration.App.OnGuard.Controllers;
-using CALBETOR.Integration.App.OnGuard.Data;
-using CALBETOR.Integration.App.OnGuard.Messages;
 using CALBETOR.Integration.App.XProtect.Controllers;
 using CALBETOR.Integration.App.XProtect.Data;
 using CALBETOR.Integration.App.XProtect.Messages;
@@ -93,40 +89,6 @@ namespace CALBETOR.Tests.Integration
                 Messenger.Default.Send(new GetXProtectServerInfoMessage());
                 Assert.Equal(4321, info.All.Last().Port);
                 Assert.Equal("127.0.0.1", info.All.Last().Host);
-            }
-        }
-
-        [Fact]
-        public void OnGuardSettingsKeepTheServerAndAnEncryptedPassword()
-        {
-            m_App = new OnGuardAppController();
-            string file = FileNamed("appsettings.json");
-            var password = new SecureString();
-            foreach (char c in "s3cret!")
-                password.AppendChar(c);
-            using (var info = new Recorder<DataConduITServerInfoMessage>())
-            {
-                Messenger.Default.Send(new ConnectDataConduITServerMessage("onguard-host", "operator", password));
-                Messenger.Default.Send(new SaveConfigurationMessage(file));
-
-                string json = File.ReadAllText(file);
-                Assert.DoesNotContain("s3cret!", json);
-                var saved = JsonConvert.DeserializeObject<OnGuardApplicationSettings>(json);
-                Assert.Equal("onguard-host", saved.DataConduITServer.HostName);
-                Assert.Equal("operator", saved.DataConduITServer.Username);
-                Assert.NotEmpty(saved.DataConduITServer.EncryptedPassword);
-
-                Messenger.Default.Send(new DefaultConfigurationMessage());
-                Messenger.Default.Send(new GetDataConduITServerInfoMessage());
-                Assert.Equal("", info.All.Last().Host);
-                Assert.Null(info.All.Last().Password);
-
-                Messenger.Default.Send(new LoadConfigurationMessage(file));
-                Messenger.Default.Send(new GetDataConduITServerInfoMessage());
-                var loaded = info.All.Last();
-                Assert.Equal("onguard-host", loaded.Host);
-                Assert.Equal("operator", loaded.Username);
-                Assert.Equal("s3cret!", new NetworkCredential("", loaded.Password).Password);
             }
         }
 

@@ -1,14 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security;
 using CALBETOR.Integration.App.OnGuard.Controllers;
+using CALBETOR.Integration.App.OnGuard.Data;
 using CALBETOR.Integration.App.OnGuard.Messages;
 using CALBETOR.Integration.Messages;
 using GalaSoft.MvvmLight.Messaging;
+using Newtonsoft.Json;
 using Xunit;
 
-namespace CALBETOR.Tests.HeadEnd
+namespace CALBETOR.Tests
 {
     /// <summary>
     /// Events to the DataConduIT stand-in through the app controller that the OnGuard program
@@ -138,6 +141,43 @@ namespace CALBETOR.Tests.HeadEnd
                 Assert.Equal(Line("operator", "Device=Site A", "SubDevice=Gate", "Description=Secure"), Recorded[0]);
                 status.WaitFor(m => m.status == ServerConnectionStatus.Connected);
             }
+        }
+
+        [Fact]
+        public void OnGuardSettingsKeepTheServerAndAnEncryptedPassword()
+        {
+            string file = Path.GetTempFileName();
+            using (var info = new Recorder<DataConduITServerInfoMessage>())
+            {
+                Connect("onguard-host", "operator", "s3cret!");
+                Messenger.Default.Send(new SaveConfigurationMessage(file));
+
+                string json = File.ReadAllText(file);
+                Assert.DoesNotContain("s3cret!", json);
+                var saved = JsonConvert.DeserializeObject<OnGuardApplicationSettings>(json);
+                Assert.Equal("onguard-host", saved.DataConduITServer.HostName);
+                Assert.Equal("operator", saved.DataConduITServer.Username);
+                Assert.NotEmpty(saved.DataConduITServer.EncryptedPassword);
+
+                Messenger.Default.Send(new DefaultConfigurationMessage());
+                Messenger.Default.Send(new GetDataConduITServerInfoMessage());
+                Assert.Equal("", info.All.Last().Host);
+                Assert.Null(info.All.Last().Password);
+
+                Messenger.Default.Send(new LoadConfigurationMessage(file));
+                Messenger.Default.Send(new GetDataConduITServerInfoMessage());
+                var loaded = info.All.Last();
+                Assert.Equal("onguard-host", loaded.Host);
+                Assert.Equal("operator", loaded.Username);
+                Assert.Equal("s3cret!", new NetworkCredential("", loaded.Password).Password);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void TheProgramReadsItsStringsFromItsManifest()
+        {
+            Assert.Equal("Password:", CALBETOR.Integration.App.OnGuard.Globalization.Resources.DataConduITPasswordLabel);
         }
     }
 }
