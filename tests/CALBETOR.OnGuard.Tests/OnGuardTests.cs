@@ -48,9 +48,17 @@ namespace CALBETOR.Tests
             Messenger.Default.Send(new ConnectDataConduITServerMessage(host, username, secure));
         }
 
+        /// <summary>
+        /// Read while the stand-in may be appending, so sharing its writes.
+        /// </summary>
         private string[] Recorded
         {
-            get { return File.ReadAllLines(m_EventFile); }
+            get
+            {
+                using (var stream = new FileStream(m_EventFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var reader = new StreamReader(stream))
+                    return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            }
         }
 
         private static string Line(string user, params string[] parameters)
