@@ -33,6 +33,15 @@ namespace CALBETOR.Integration.App.Views {
             //Handle messages from Integration Controller.
             MessageBus.Register<CanonicalDeviceMessage>(this, this.OnCanonicalDeviceMessage);
         }
+
+        /// <summary>
+        /// The one window is hidden rather than closed, since a closed window cannot be shown
+        /// again from the Help menu.
+        /// </summary>
+        void OnClosing(object sender, System.ComponentModel.CancelEventArgs e) {
+            e.Cancel = true;
+            Hide();
+        }
         #endregion
 
         #region Dispatcher-Invoked methods.
