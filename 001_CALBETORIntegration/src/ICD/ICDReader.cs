@@ -50,28 +50,33 @@ namespace CALBETOR.Integration.ICD
                 m_Length += count;
             }
 
-            var element = new MemoryStream(m_Buffer, start, end - start, false).ToArray();
-            Buffer.BlockCopy(m_Buffer, end, m_Buffer, 0, m_Length - end);
-            m_Length -= end;
-
-            using (var reader = XmlReader.Create(new MemoryStream(element), s_Settings))
+            try
             {
-                reader.MoveToContent();
-                XmlSerializer serializer;
-                if (!s_Serializers.TryGetValue(reader.LocalName, out serializer))
-                    throw new ICDSerializationException("Unknown ICD message: " + reader.LocalName);
+                using (var reader = XmlReader.Create(new MemoryStream(m_Buffer, start, end - start), s_Settings))
+                {
+                    reader.MoveToContent();
+                    XmlSerializer serializer;
+                    if (!s_Serializers.TryGetValue(reader.LocalName, out serializer))
+                        throw new ICDSerializationException("Unknown ICD message: " + reader.LocalName);
 
-                try
-                {
-                    return serializer.Deserialize(reader);
+                    try
+                    {
+                        return serializer.Deserialize(reader);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        var xmlError = ex.InnerException as XmlException;
+                        if (xmlError != null)
+                            throw xmlError;
+                        throw new ICDSerializationException("Cannot read ICD message: " + reader.LocalName, ex);
+                    }
                 }
-                catch (InvalidOperationException ex)
-                {
-                    var xmlError = ex.InnerException as XmlException;
-                    if (xmlError != null)
-                        throw xmlError;
-                    throw new ICDSerializationException("Cannot read ICD message: " + reader.LocalName, ex);
-                }
+            }
+            finally
+            {
+                // What follows the element stays for the next Read.
+                Buffer.BlockCopy(m_Buffer, end, m_Buffer, 0, m_Length - end);
+                m_Length -= end;
             }
         }
 
