@@ -146,6 +146,15 @@ namespace CALBETOR.Integration.App.Views
             DeviceController.PlatformTopologyChangedEvent += OnPlatformTopologyChangedEvent;
         }
 
+        /// <summary>
+        /// What the device tree shows: the reported name, or the address until the platform has
+        /// reported one.
+        /// </summary>
+        public override String ToString()
+        {
+            return DeviceName ?? NetworkAddress;
+        }
+
         private void OnConnectionStateChangedEvent(object sender, PropertyChangedEventArgs<ICDDeviceConnectionState> e)
         {
             RaisePropertyChangedEvent();

@@ -322,7 +322,7 @@ namespace CALBETOR.Integration.App.Views
                         string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogMessage_appname_headend,
                                         (string)Application.Current.Properties[ "ApplicationTitle" ],
                                         (string)Application.Current.Properties[ "HeadEndTitle" ]),
-                        CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle,
+                        string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[ "ApplicationTitle" ]),
                         MessageBoxButton.YesNo, 
                         MessageBoxImage.Question);
                 
@@ -343,7 +343,7 @@ namespace CALBETOR.Integration.App.Views
             MessageBoxResult result =
                     MessageBox.Show(string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseEditorWarningDialogMessage_appname,
                                     (string)Application.Current.Properties[ "ApplicationTitle" ]),
-                        CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle,
+                        string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[ "ApplicationTitle" ]),
                         MessageBoxButton.YesNo,
                         MessageBoxImage.Question);
 
@@ -356,7 +356,7 @@ namespace CALBETOR.Integration.App.Views
                 MessageBoxResult failStartServiceResult =
                         MessageBox.Show(string.Format(CALBETOR.Integration.App.Globalization.Resources.StartServiceFailedMessage_headend,
                                         (string)Application.Current.Properties[ "HeadEndTitle" ]),
-                            CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle,
+                            string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[ "ApplicationTitle" ]),
                             MessageBoxButton.YesNo,
                             MessageBoxImage.Error);
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
@@ -15,8 +16,8 @@ namespace CALBETOR.Utilities.Language
 	public class ConstStaticLocalVariable<T>
 	{
 		#region Private Variables
-		private static Dictionary<int, T> s_GlobalStates = new Dictionary<int, T>();
-		private int m_StateKey;
+		private static Dictionary<Tuple<RuntimeMethodHandle, int>, T> s_GlobalStates = new Dictionary<Tuple<RuntimeMethodHandle, int>, T>();
+		private Tuple<RuntimeMethodHandle, int> m_StateKey;
 		#endregion
 
 
@@ -25,9 +26,8 @@ namespace CALBETOR.Utilities.Language
 		{
 			// Frame 1 is the caller that constructs this instance.
 			StackFrame stackFrame = new StackTrace(false).GetFrame(1);
-			// The key is the caller's native offset only, so two call sites in different methods
-			// with the same offset share one stored value.
-			m_StateKey = stackFrame.GetNativeOffset();
+			// The key is the calling method and the call site's native offset within it.
+			m_StateKey = Tuple.Create(stackFrame.GetMethod().MethodHandle, stackFrame.GetNativeOffset());
 
 			// Only the first value seen for a key is kept; later constructions at the same key
 			// ignore their argument.

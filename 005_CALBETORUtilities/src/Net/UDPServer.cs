@@ -201,6 +201,7 @@ namespace CALBETOR.Utilities.Net
 
                         // Start the server listening for incoming datagram messages.
                         m_UDPSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        m_UDPSocket.EnableBroadcast = true;
                         state.UDPSocket = m_UDPSocket;
 
                         IPEndPoint localUdpEP = new IPEndPoint(IPAddress.Any, m_iUDPPort);
@@ -575,6 +576,7 @@ namespace CALBETOR.Utilities.Net
         public static NetworkDataReceivedEventArgs SendReceiveData(byte[] dataToSend, IPAddress remoteIP, int port, int timeout_ms = 1000)
         {
             byte[] rData = null;
+            int iLocalPort = 0;
 
             if (dataToSend == null || remoteIP == null)
                 throw new ArgumentNullException();
@@ -592,15 +594,14 @@ namespace CALBETOR.Utilities.Net
 
                 udpClient.Send(dataToSend, dataToSend.Length);
                 rData = udpClient.Receive(ref anyEP);
+                iLocalPort = ((IPEndPoint)udpClient.Client.LocalEndPoint).Port;
             }
             finally
             {
                 udpClient.Close();
             }
 
-            // The returned local port is anyEP.Port, which after Receive is the sender's port, not
-            // the client's own port.
-            return new NetworkDataReceivedEventArgs(rData, remoteIP, port, anyEP.Port, DateTime.Now);
+            return new NetworkDataReceivedEventArgs(rData, remoteIP, port, iLocalPort, DateTime.Now);
         }
 
 

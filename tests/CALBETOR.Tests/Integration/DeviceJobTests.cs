@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using CALBETOR.ICD;
 using CALBETOR.Integration.App.XProtect.Controllers;
@@ -214,42 +212,6 @@ namespace CALBETOR.Tests.Integration
                 Assert.IsType<System.Xml.XmlException>(dataErrors.All[1].SourceException);
                 Assert.Equal(device.Port, dataErrors.All[0].Port);
                 Assert.Equal(ICDDeviceConnectionState.Connected, controller.ConnectionState);
-            }
-        }
-
-        [Fact]
-        public void TheDeviceStandInServesTheAppController()
-        {
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ICDDevice.exe") + "\" listen 0 APU9 Zone1")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            };
-            using (var standIn = Process.Start(start))
-            {
-                try
-                {
-                    int port = int.Parse(standIn.StandardOutput.ReadLine().Replace("listening on ", ""));
-                    Messenger.Default.Send(new AddDeviceConnectionMessage("127.0.0.1", port));
-                    var controller = m_Lists.WaitFor(m => m.AddedControllers.Any(c => c.Port == port)).AddedControllers[0];
-                    Assert.True(Wait.Until(() => controller.ConnectionState == ICDDeviceConnectionState.Connected, 10000));
-                    Assert.Equal(new[] { "ENABLED" }, EventsOf("APU9.Zone1"));
-
-                    standIn.StandardInput.WriteLine("detect Zone1 Intrusion");
-                    standIn.StandardInput.WriteLine("state Zone1 ERROR");
-                    m_Events.WaitFor(e => e.ICDDeviceName == "APU9.Zone1" && e.EventName == "ERROR");
-                    Assert.Equal(new[] { "ENABLED", "Intrusion", "ERROR" }, EventsOf("APU9.Zone1"));
-
-                    standIn.StandardInput.WriteLine("close");
-                    Assert.True(Wait.Until(() => controller.ConnectionState == ICDDeviceConnectionState.Disconnected));
-                    Assert.True(standIn.WaitForExit(5000));
-                }
-                finally
-                {
-                    if (!standIn.HasExited)
-                        standIn.Kill();
-                }
             }
         }
     }

@@ -71,10 +71,16 @@ namespace CALBETOR.Tests.Utilities
             return new ConstStaticLocalVariable<int>(value).Value;
         }
 
+        private static int FirstValueAtAnotherMethodsCallSite(int value)
+        {
+            return new ConstStaticLocalVariable<int>(value).Value;
+        }
+
         [Fact]
         public void ConstStaticLocalVariableKeepsTheFirstValueOfItsCallSite()
         {
             Assert.Equal(FirstValueAtThisCallSite(7), FirstValueAtThisCallSite(8));
+            Assert.Equal(9, FirstValueAtAnotherMethodsCallSite(9));
         }
 
         [Fact]

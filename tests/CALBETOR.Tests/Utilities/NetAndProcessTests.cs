@@ -42,6 +42,13 @@ namespace CALBETOR.Tests.Utilities
 
                     Assert.Equal(1, UDPServer.SendData(new byte[] { 7 }, IPAddress.Loopback, peerPort));
                     Assert.Equal(new byte[] { 7 }, peer.Receive(ref from));
+
+                    var answer = new Thread(() => { peer.Receive(ref from); peer.Send(new byte[] { 6 }, 1, from); });
+                    answer.Start();
+                    NetworkDataReceivedEventArgs reply = UDPServer.SendReceiveData(new byte[] { 5 }, IPAddress.Loopback, peerPort, 5000);
+                    answer.Join();
+                    Assert.Equal(new byte[] { 6 }, reply.Data);
+                    Assert.Equal(from.Port, reply.LocalPort);
                 }
 
                 server.Stop();
