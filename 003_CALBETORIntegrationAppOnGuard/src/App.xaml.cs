@@ -9,7 +9,6 @@ using CALBETOR.Integration.App.OnGuard.Views;
 using CALBETOR.Integration.App.Views;
 using CALBETOR.Integration.Data;
 using CALBETOR.Integration.Messages;
-using AppResources = CALBETOR.Integration.App.Globalization.Resources;
 
 namespace CALBETOR.Integration.App.OnGuard
 {
@@ -95,17 +94,7 @@ namespace CALBETOR.Integration.App.OnGuard
 
         private void OnAppDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            var errorMessage = string.Format(AppResources.UnhandledExceptionDialogMessage_type_message,
-                                             e.Exception.GetType().Name, e.Exception.Message);
-            var errorTitle = string.Format(AppResources.UnhandledExceptionDialogTitle_appname,
-                                           Current.Properties["ApplicationTitle"] as string);
-            MessageBox.Show(errorMessage, errorTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
-
-            s_log.ErrorFormat("{0}: {1}", errorTitle, errorMessage);
-            // Marked handled so WPF does not raise its own crash handling before the orderly
-            // Shutdown.
-            e.Handled = true;
-            Shutdown(-1);
+            UnhandledExceptionReporter.ReportAndShutdown(e, s_log);
         }
 
         private void OnAppConfigurationMessage(AppConfigurationMessage message)

@@ -4,7 +4,6 @@ namespace CALBETOR.Integration.App.XProtect
   using System.Windows.Threading;
   using Controllers;
   using Integration.App.Views;
-  using AppResources = Integration.App.Globalization.Resources;
 
   /// <summary>
   /// Interaction logic for App.xaml
@@ -62,15 +61,7 @@ namespace CALBETOR.Integration.App.XProtect
 
     private void OnAppDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
-      var errorMessage = string.Format(AppResources.UnhandledExceptionDialogMessage_type_message,
-                                       e.Exception.GetType().Name, e.Exception.Message);
-      var errorTitle = string.Format(AppResources.UnhandledExceptionDialogTitle_appname,
-                                     Current.Properties["ApplicationTitle"] as string);
-      MessageBox.Show(errorMessage, errorTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
-
-      s_log.ErrorFormat("{0}: {1}", errorTitle, errorMessage);
-      e.Handled = true;
-      Shutdown(-1);
+      UnhandledExceptionReporter.ReportAndShutdown(e, s_log);
     }
   }
 }

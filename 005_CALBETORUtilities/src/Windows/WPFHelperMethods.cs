@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using System.Windows.Threading;
+using CALBETOR.Utilities.Extensions;
 
 namespace CALBETOR.Utilities.Windows
 {
@@ -12,10 +14,10 @@ namespace CALBETOR.Utilities.Windows
 		public static void PerformMethodWithDispatcher(Action method)
 		{
 			var application = Application.Current;
-			if (application == null || application.Dispatcher.CheckAccess())
+			if (application == null)
 				method();
 			else
-				application.Dispatcher.Invoke(method);
+				application.UIInvoke(method, DispatcherPriority.Send);
 		}
 
 		public static void PerformMethodWithDispatcher<T>(Action<T> method, T arg)
