@@ -133,9 +133,9 @@ namespace CALBETOR.Integration.App.OnGuard
 
             // Save port for service
             int num;
-            // An empty or out-of-range port text fails to parse, and the stored port is then left
-            // unchanged.
-            if (int.TryParse(configDialog.txtPort.Text, out num))
+            // An empty port text fails to parse, and a port outside 1 to 65535 is not taken; the
+            // stored port is then left unchanged.
+            if (int.TryParse(configDialog.txtPort.Text, out num) && num > 0 && num <= 65535)
             {
                 serviceSettings.Port = num;
                 serviceSettings.Save(serviceSettingsFile);

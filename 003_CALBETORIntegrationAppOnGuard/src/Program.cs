@@ -35,17 +35,19 @@ namespace CALBETOR.Integration.App.OnGuard
             try
             {
                 log.InfoFormat("Stopping service \"{0}\".", App.ServiceId);
-                var controller = new ServiceController(App.ServiceId);
-                // An already stopped service counts as success; calling Stop on it would throw
-                // InvalidOperationException.
-                if (controller.Status == ServiceControllerStatus.Stopped)
+                using (var controller = new ServiceController(App.ServiceId))
                 {
+                    // An already stopped service counts as success; calling Stop on it would throw
+                    // InvalidOperationException.
+                    if (controller.Status == ServiceControllerStatus.Stopped)
+                    {
+                        return App.ServiceId;
+                    }
+                    controller.Stop();
+                    var timeout = new TimeSpan(hours: 0, minutes: 0, seconds: 5);
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     return App.ServiceId;
                 }
-                controller.Stop();
-                var timeout = new TimeSpan(hours: 0, minutes: 0, seconds: 5);
-                controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
-                return App.ServiceId;
             }
             catch (System.ServiceProcess.TimeoutException timeoutEx)
             {

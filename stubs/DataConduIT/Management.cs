@@ -107,9 +107,14 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         public PropertyDataCollection Properties { get; private set; }
+
+        // The stand-in holds no handles to release.
+        public void Dispose()
+        {
+        }
 
         internal ManagementBaseObject(params string[] propertyNames)
         {

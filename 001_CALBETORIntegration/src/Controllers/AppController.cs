@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
@@ -176,7 +177,9 @@ namespace CALBETOR.Integration.Controllers
             StopTCPListenServer();
 
             //Start the listen server using the port provided
-            m_TCPListenServerTask = Task.Factory.StartNew(() => ListenServerTask(port));
+            m_TCPListenServerStop = new CancellationTokenSource();
+            var stopToken = m_TCPListenServerStop.Token;
+            m_TCPListenServerTask = Task.Factory.StartNew(() => ListenServerTask(port, stopToken));
         }
 
         /// <summary>
@@ -188,6 +191,8 @@ namespace CALBETOR.Integration.Controllers
             //try to stop it if its running
             if (m_TCPListenServerTask != null)
             {
+                // A task that has not started its listener yet stops it as soon as it has.
+                m_TCPListenServerStop.Cancel();
                 // Read into a local because the task sets the field to null when it finishes.
                 var listenServer = m_TCPListenServer;
                 if (listenServer != null)
@@ -200,6 +205,7 @@ namespace CALBETOR.Integration.Controllers
         // We have a single client for listening
         private TcpListener m_TCPListenServer = null;
         private Task m_TCPListenServerTask = null;
+        private CancellationTokenSource m_TCPListenServerStop = null;
         static readonly ILog s_log = LogManager.GetLogger(typeof(AppController));
 
         /// <summary>
@@ -255,7 +261,7 @@ namespace CALBETOR.Integration.Controllers
         /// Runs on a worker task until the listener fails or is stopped. Started is sent only after
         /// Start succeeds, and Stopped is sent on every exit.
         /// </summary>
-        private void ListenServerTask(int port)
+        private void ListenServerTask(int port, CancellationToken stopToken)
         {
             s_log.DebugFormat("Attempting listen on port {0}", port);
             try
@@ -265,6 +271,7 @@ namespace CALBETOR.Integration.Controllers
                 // connections on it are still closing.
                 m_TCPListenServer.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 m_TCPListenServer.Start();
+                stopToken.Register(m_TCPListenServer.Stop);
 
                 s_log.InfoFormat("Listening on port {0}", port);
                 MessageBus.Send<TCPListenServerStartedMessage>(new TCPListenServerStartedMessage(port));
@@ -304,9 +311,11 @@ namespace CALBETOR.Integration.Controllers
             }
             finally
             {
-                // Runs on every exit path. Clearing the field makes WriteApplicationSettings
-                // report the server as disabled afterwards.
+                // Runs on every exit path. The listener is stopped so its port is released, and
+                // clearing the field makes WriteApplicationSettings report the server as disabled.
                 MessageBus.Send<TCPListenServerStoppedMessage>(new TCPListenServerStoppedMessage());
+                if (m_TCPListenServer != null)
+                    m_TCPListenServer.Stop();
                 m_TCPListenServer = null;
             }
         }
@@ -334,13 +343,14 @@ namespace CALBETOR.Integration.Controllers
         /// </summary>
         public virtual void WriteApplicationSettings(ApplicationSettings appSettings)
         {
-            // Write out the Settings
-            if (m_TCPListenServer != null)
+            // Write out the Settings. Read into a local because the listen task clears the field.
+            var listenServer = m_TCPListenServer;
+            if (listenServer != null)
             {
                 // A live listener counts as enabled. The port is read back from the bound
                 // endpoint, so it is the port actually in use.
                 appSettings.TCPListenServer.IsEnabled = true;
-                var endpoint = (IPEndPoint)m_TCPListenServer.LocalEndpoint;
+                var endpoint = (IPEndPoint)listenServer.LocalEndpoint;
                 appSettings.TCPListenServer.Port = endpoint.Port;
             }
             else

@@ -196,7 +196,8 @@ namespace CALBETOR.Integration.Controllers
 
             // Closes any current link first, sending a disconnected message if it was Connected.
             // The immediate attempt below runs on a pool task; its finally block enables the ping
-            // timer, which Connect never starts directly.
+            // timer, which Connect stops here and never starts directly.
+            m_PingTimer.Stop();
             GoToDisconnectedConnectionState();
 
             // Attempt to get the initial handshake data ASAP after the caller configures for the connection,
@@ -302,7 +303,7 @@ namespace CALBETOR.Integration.Controllers
 
             // Start receiving data with a new background task: all subsequent attempts to retrieve
             // data from the ICD device will be accomplished in this background task.
-            Task.Factory.StartNew(() => { ReadMessageLoop(m_TcpClient); });
+            Task.Factory.StartNew(() => { ReadMessageLoop(tcpClient); });
         }
 
         private void GoToConnectedConnectionState(DeviceIdentificationType deviceInfo)

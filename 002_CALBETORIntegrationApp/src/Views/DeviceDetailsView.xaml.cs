@@ -232,7 +232,7 @@ namespace CALBETOR.Integration.App.Views
 
         /// <summary>
         /// Runs the refresh on the UI thread, using whatever item is selected when the call
-        /// actually executes.
+        /// actually executes, then recomputes the blocks' visibility and the buttons' states.
         /// </summary>
         private void OnSelectedControllerPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -240,6 +240,7 @@ namespace CALBETOR.Integration.App.Views
             this.UIInvoke(() => // calls SelectDeviceController()
             {
                 SelectDeviceController(SelectedItem as ICDDeviceControllerInfo);
+                UpdateTextBlockVisibility();
             });
         }
 

@@ -188,8 +188,12 @@ namespace CALBETOR.Integration.App.Views {
         /// </summary>
         void OnEnableListenServerClick(object sender, RoutedEventArgs e) {
             if (!m_ListenServerIsRunning) {
-                // Value is nullable; an empty port box makes .Value throw here.
-                MessageBus.Send(new EnableTCPListenServerMessage(m_ListenServerPortUpDown.Value.Value));
+                // Value is nullable; with an empty port box there is nothing to listen on, so the
+                // box stays unticked and no server is started.
+                if (m_ListenServerPortUpDown.Value.HasValue)
+                    MessageBus.Send(new EnableTCPListenServerMessage(m_ListenServerPortUpDown.Value.Value));
+                else
+                    m_EnableListenServerCheckBox.IsChecked = false;
             }
             else {
                 MessageBus.Send(new DisableTCPListenServerMessage());

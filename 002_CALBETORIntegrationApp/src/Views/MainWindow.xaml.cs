@@ -180,10 +180,12 @@ namespace CALBETOR.Integration.App.Views
 
             try
             {
-                ServiceProcess.ServiceController sc = new ServiceProcess.ServiceController(m_serviceToStart);
-                sc.Start();
-                TimeSpan timeout = new TimeSpan(hours:0, minutes:0, seconds:5);
-                sc.WaitForStatus(ServiceProcess.ServiceControllerStatus.Running, timeout);
+                using (ServiceProcess.ServiceController sc = new ServiceProcess.ServiceController(m_serviceToStart))
+                {
+                    sc.Start();
+                    TimeSpan timeout = new TimeSpan(hours:0, minutes:0, seconds:5);
+                    sc.WaitForStatus(ServiceProcess.ServiceControllerStatus.Running, timeout);
+                }
             }
             catch(ServiceProcess.TimeoutException timeoutException)
             {

@@ -189,10 +189,12 @@ namespace CALBETOR.Integration.App.OnGuard.Controllers
         {
             try
             {
-                var mc = GetManagementClass();
-                var inParams = mc.GetMethodParameters("SendIncomingEvent");
-                message.PopulateEventParameters(inParams);
-                mc.InvokeMethod("SendIncomingEvent", inParams, null);
+                using (var mc = GetManagementClass())
+                using (var inParams = mc.GetMethodParameters("SendIncomingEvent"))
+                {
+                    message.PopulateEventParameters(inParams);
+                    mc.InvokeMethod("SendIncomingEvent", inParams, null);
+                }
             }
             catch
             {

@@ -120,6 +120,9 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
     
     public int ServerPort { get; private set; }
 
+    // Held while the address and port are changed or read as a pair.
+    private readonly object m_ServerLock = new object();
+
     BlockingCollection<XProtectMessage> m_XProtectMessageQueue;
 
     private IMessenger MessageBus
@@ -226,12 +229,22 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
       // throws here, before anything is written. Each attempt reports the server's status.
       try
       {
-        var client = new TcpClient(ServerAddress, ServerPort);
-        // ASCII encoding replaces any non-ASCII characters in device names with '?'.
-        byte[] data = new ASCIIEncoding().GetBytes(message.Text);
+        string address;
+        int port;
+        lock (m_ServerLock)
+        {
+          address = ServerAddress;
+          port = ServerPort;
+        }
+        // Disposed on every path, so a failed write does not leave the socket open.
+        using (var client = new TcpClient(address, port))
+        {
+          // ASCII encoding replaces any non-ASCII characters in device names with '?'.
+          byte[] data = new ASCIIEncoding().GetBytes(message.Text);
 
-        client.GetStream().Write(data, 0, data.Length);
-        client.Close();
+          client.GetStream().Write(data, 0, data.Length);
+          client.Close();
+        }
       }
       catch
       {
@@ -245,10 +258,13 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
     {
       // Only changes the stored values; events already queued go to the new address when they are
       // sent.
-      if (ServerAddress != message.Host || ServerPort != message.Port)
+      lock (m_ServerLock)
       {
-        ServerPort = message.Port;
-        ServerAddress = message.Host;
+        if (ServerAddress != message.Host || ServerPort != message.Port)
+        {
+          ServerPort = message.Port;
+          ServerAddress = message.Host;
+        }
       }
     }
 

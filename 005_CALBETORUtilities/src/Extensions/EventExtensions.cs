@@ -173,6 +173,7 @@ namespace CALBETOR.Utilities.Extensions
 					// Unsubscribing in finally keeps the handler from outliving the wait, even if
 					// the wait throws.
 					evnt -= SignalOnEvent;
+					m_WaitEvent.Close();
 				}
 			}
 
@@ -188,6 +189,7 @@ namespace CALBETOR.Utilities.Extensions
 				finally
 				{
 					evnt -= SignalOnEvent;
+					m_WaitEvent.Close();
 				}
 			}
 

@@ -187,7 +187,7 @@ namespace CALBETOR.Utilities.IO
 			Type objtype = typeof(T);
 			IEnumerable<PropertyInfo> properties =
 				from p in objtype.GetProperties()
-				where p.CanRead && (p.GetCustomAttributes(typeof(NonSerializedAttribute), false)).Length == 0
+				where p.CanRead && p.GetIndexParameters().Length == 0 && (p.GetCustomAttributes(typeof(NonSerializedAttribute), false)).Length == 0
 				select p;
 
 			foreach (PropertyInfo prop in properties)
@@ -199,8 +199,8 @@ namespace CALBETOR.Utilities.IO
 				string col_name = (dnattr != null ? dnattr.DisplayName : prop.Name);
 
 				// Each column gets its own captured property, so the getters do not all share the
-				// last loop value. Indexed properties would throw, because GetValue is called with
-				// null index arguments.
+				// last loop value. Indexers are left out above, since GetValue is called with null
+				// index arguments.
 				PropertyInfo propInfo = prop;
 				Columns.Add(new ColumnDescriptor(col_name, (v => propInfo.GetValue(v, null))));
 			}

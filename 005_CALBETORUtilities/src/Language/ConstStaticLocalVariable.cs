@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 
 namespace CALBETOR.Utilities.Language
@@ -16,7 +16,7 @@ namespace CALBETOR.Utilities.Language
 	public class ConstStaticLocalVariable<T>
 	{
 		#region Private Variables
-		private static Dictionary<Tuple<RuntimeMethodHandle, int>, T> s_GlobalStates = new Dictionary<Tuple<RuntimeMethodHandle, int>, T>();
+		private static ConcurrentDictionary<Tuple<RuntimeMethodHandle, int>, T> s_GlobalStates = new ConcurrentDictionary<Tuple<RuntimeMethodHandle, int>, T>();
 		private Tuple<RuntimeMethodHandle, int> m_StateKey;
 		#endregion
 
@@ -39,7 +39,7 @@ namespace CALBETOR.Utilities.Language
 					// the key once.
 					if(!s_GlobalStates.ContainsKey(m_StateKey))
 					{
-						s_GlobalStates.Add(m_StateKey, value);
+						s_GlobalStates.TryAdd(m_StateKey, value);
 					}
 				}
 			}

@@ -71,7 +71,9 @@ namespace CALBETOR.Utilities.MVVM
             set
             {
                 m_Margin = value;
-                UpdateGlass(m_Margin);
+                // While glass is disabled the margin is only stored; EnableGlass applies it.
+                if (m_GlassEnabled)
+                    UpdateGlass(m_Margin);
             }
         }
 
@@ -197,9 +199,11 @@ namespace CALBETOR.Utilities.MVVM
                 case WM_NCHITTEST:
                     // Reporting HTCAPTION makes Windows treat the point as the title bar, so the
                     // user can drag the window by the glass strip.
-                    if (this.IsGlassActive && this.IsGlassDragable && this.IsOnGlass(lParam.ToInt32()))
+                    // The packed point is the low 32 bits of lParam, which a 64-bit process may hold
+                    // as a value that ToInt32 would reject.
+                    if (this.IsGlassActive && this.IsGlassDragable && this.IsOnGlass(unchecked((int)lParam.ToInt64())))
                     {
-                        if (this.AllowPointToBeDragable == null || this.AllowPointToBeDragable(this.GetPointOnWindow(lParam.ToInt32())) == true)
+                        if (this.AllowPointToBeDragable == null || this.AllowPointToBeDragable(this.GetPointOnWindow(unchecked((int)lParam.ToInt64()))) == true)
                         {
                             handled = true;
                             return new IntPtr(HTCAPTION);

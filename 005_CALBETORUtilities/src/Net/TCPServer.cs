@@ -130,9 +130,8 @@ namespace CALBETOR.Utilities.Net
                 try { this.Stop(); }
                 catch (Exception) { /*noop*/ }
 
-                // An exception thrown again here ends up on a pool thread, where an unhandled
-                // exception ends the process.
-                throw;
+                // Not thrown again: on this pool thread an unhandled exception would end the
+                // process. The stopped server (IsRunning false) shows the failure.
             }
         }
 

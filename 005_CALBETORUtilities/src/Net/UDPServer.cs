@@ -288,9 +288,8 @@ namespace CALBETOR.Utilities.Net
         /// <returns>Total number of bytes sent.</returns>
         public int Send(byte[] data, string remoteHost, int port)
         {
-            // Only the first address DNS returns is used, which may be IPv6 and then does not
-            // match the IPv4 socket.
-            return Send(data, Dns.GetHostAddresses(remoteHost)[0], port);
+            // The first IPv4 address DNS returns is used, to match the IPv4 socket.
+            return Send(data, Dns.GetHostAddresses(remoteHost).First(a => a.AddressFamily == AddressFamily.InterNetwork), port);
         }
 
         /// <summary>
@@ -311,15 +310,17 @@ namespace CALBETOR.Utilities.Net
                 m_RWRunningLock.ExitReadLock();
                 throw new InvalidOperationException("Error -  UDPServer.Send() : The UDP Server must first be started.");
             }
+            // Taken while running is held, so a Stop on another thread cannot leave it null here.
+            Socket udpSocket = m_UDPSocket;
             m_RWRunningLock.ExitReadLock();
 
             IPEndPoint remoteIPEP = new IPEndPoint(remoteIP, port);
 
             // SendTo is serialized on the socket, which is the same object the receive path locks
             // on.
-            lock (m_UDPSocket)
+            lock (udpSocket)
             {
-                iBytesSent = m_UDPSocket.SendTo(data, remoteIPEP);
+                iBytesSent = udpSocket.SendTo(data, remoteIPEP);
             }            
 
             return iBytesSent;
@@ -485,9 +486,8 @@ namespace CALBETOR.Utilities.Net
                 try { this.Stop(); }
                 catch (Exception) { /*noop*/ }
 
-                // Rethrowing from an async socket callback happens on a pool thread, where an
-                // unhandled exception ends the process.
-                throw;
+                // Not thrown again: from an async socket callback it would reach a pool thread,
+                // where an unhandled exception ends the process.
             }
         }
 
@@ -560,7 +560,7 @@ namespace CALBETOR.Utilities.Net
         [Obsolete("Do not use this method in production code.")]
         public static NetworkDataReceivedEventArgs SendReceiveData(byte[] dataToSend, string remoteHost, int port, int timeout_ms = 1000)
         {
-            return SendReceiveData(dataToSend, Dns.GetHostAddresses(remoteHost)[0], port, timeout_ms);
+            return SendReceiveData(dataToSend, Dns.GetHostAddresses(remoteHost).First(a => a.AddressFamily == AddressFamily.InterNetwork), port, timeout_ms);
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace CALBETOR.Utilities.Net
 
         // Private members
         private readonly AsyncCallback m_ReceiveCallback;                               // AsyncReceive callback
-        private ReaderWriterLockSlim m_RWRunningLock = new ReaderWriterLockSlim();      // For reading and writing m_bRunning
+        private ReaderWriterLockSlim m_RWRunningLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion); // For reading and writing m_bRunning; Start's clean-up Stop re-enters it
         private object m_RunCountLock = new object();                                   // For writing m_iRunCount
 
         private Socket m_UDPSocket;                                                     // The socket that is being listening for incoming UDP packets.

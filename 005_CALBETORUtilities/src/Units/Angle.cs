@@ -164,7 +164,7 @@ namespace CALBETOR.Utilities.Units
             if (string.IsNullOrEmpty(format)) format = "G";
 
             string decFormatSpec = "{0:" + format + "}\u00b0";
-            return string.Format(decFormatSpec, this.TotalDegrees);
+            return string.Format(formatProvider, decFormatSpec, this.TotalDegrees);
         }
 
         public static Angle FromRadians(double radians)

@@ -90,6 +90,14 @@ namespace CALBETOR.Tests.Integration
         [Fact]
         public void DeviceDialsInToTheListenServer()
         {
+            // A stop sent right after a start, before the listen task has its listener, ends it.
+            var toggle = System.Threading.Tasks.Task.Run(() =>
+            {
+                Messenger.Default.Send(new EnableTCPListenServerMessage(0));
+                Messenger.Default.Send(new DisableTCPListenServerMessage());
+            });
+            Assert.True(toggle.Wait(5000), "the listen server did not stop");
+
             using (var started = new Recorder<TCPListenServerStartedMessage>())
             using (var stopped = new Recorder<TCPListenServerStoppedMessage>())
             {

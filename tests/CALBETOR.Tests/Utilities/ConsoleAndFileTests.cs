@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CALBETOR.Utilities.IO;
@@ -115,11 +116,22 @@ namespace CALBETOR.Tests.Utilities
         [Fact]
         public void LVExportParserReadsScalarsArraysAndTables()
         {
-            var parser = ParseText(
-                "; export\n" +
-                "scalar gain\n 2.5\n" +
-                "array samples\n1\n-2e1\nNaN\n" +
-                "table hits\nrange bearing\n1 2\n3 .5\n");
+            // The file's numbers use a dot whatever the machine's culture.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            LVExportParser parser;
+            try
+            {
+                parser = ParseText(
+                    "; export\n" +
+                    "scalar gain\n 2.5\n" +
+                    "array samples\n1\n-2e1\nNaN\n" +
+                    "table hits\nrange bearing\n1 2\n3 .5\n");
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             Assert.True(parser.ParsedOkay, parser.ErrorReport);
             Assert.Equal(2.5, parser.Scalars["gain"]);

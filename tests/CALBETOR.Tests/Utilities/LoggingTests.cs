@@ -43,7 +43,7 @@ namespace CALBETOR.Tests.Utilities
             m_Daemon.AddLogTarget(generic);
 
             m_Logger.Warning("disk {0}% full", 95);
-            m_Logger.Error(new InvalidOperationException("boom"), "send failed: ");
+            m_Logger.Error(new InvalidOperationException("boom {x}"), "send failed: ");
 
             var lines = console.OutputHistory.ToList();
             Assert.Equal(2, lines.Count);
@@ -56,10 +56,10 @@ namespace CALBETOR.Tests.Utilities
             Assert.Equal(3, csv.Length);
             Assert.Equal("Date,Time,Category,Module,Group,Verbosity,Text,StackTrace", csv[0]);
             Assert.Contains(",Warning,UDPServer,Net,20,disk 95% full,", csv[1]);
-            Assert.Contains(",Error,UDPServer,Net,20,send failed: boom,", csv[2]);
+            Assert.Contains(",Error,UDPServer,Net,20,send failed: boom {x},", csv[2]);
             Assert.Contains("InvalidOperationException", File.ReadAllText(file));
 
-            Assert.Equal(new[] { "Warning [UDPServer] (Net) : disk 95% full", "Error [UDPServer] (Net) : send failed: boom" },
+            Assert.Equal(new[] { "Warning [UDPServer] (Net) : disk 95% full", "Error [UDPServer] (Net) : send failed: boom {x}" },
                          received.Select(e => e.FormattedText));
         }
 
@@ -118,6 +118,10 @@ namespace CALBETOR.Tests.Utilities
                 Assert.StartsWith("Date,", lines[0]);
             }
             Assert.Throws<ArgumentException>(() => new RotatingTextFileLogTarget(Path.Combine(m_Folder, "missing"), "x"));
+
+            // Even root may not create files in /sys: the entry is dropped unless errors are asked for.
+            new RotatingTextFileLogTarget("/sys", "calbetor-").AddLogEntry(Entry("dropped"));
+            Assert.Throws<UnauthorizedAccessException>(() => new RotatingTextFileLogTarget("/sys", "calbetor-", ignoreFilePermissionWriteErrors: false).AddLogEntry(Entry("thrown")));
         }
 
         [Fact]

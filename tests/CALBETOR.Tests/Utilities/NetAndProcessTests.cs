@@ -62,6 +62,11 @@ namespace CALBETOR.Tests.Utilities
             Assert.False(server.IsRunning);
             Assert.Throws<InvalidOperationException>(() => server.Send(new byte[1], IPAddress.Loopback, 9));
             Assert.Throws<ArgumentNullException>(() => UDPServer.SendData(null, IPAddress.Loopback, 9));
+
+            // A start that fails before the socket is bound leaves the server stopped.
+            UDPServer unbindable = UDPManager.GetServer(70000);
+            Assert.Throws<ArgumentOutOfRangeException>(() => unbindable.Start());
+            Assert.False(unbindable.IsRunning);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace CALBETOR.Tests.Utilities
             Assert.False(Angle.FromDegrees(359).IsNear(Angle.FromDegrees(1), Angle.FromDegrees(5)));
             Assert.True(Angle.FromDegrees(1) < Angle.FromDegrees(2));
             Assert.Equal("45.00\u00b0", Angle.FromDegrees(45).ToString("F2", null));
+            Assert.Equal("1,5\u00b0", Angle.FromDegrees(1.5).ToString("F1", new System.Globalization.CultureInfo("de-DE")));
         }
 
         [Fact]

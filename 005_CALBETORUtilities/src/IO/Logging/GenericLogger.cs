@@ -23,9 +23,8 @@ namespace CALBETOR.Utilities.IO.Logging {
     }
 
     public override void LogException(LogCategory category, int verbosity, Exception ex, string message = null) {
-      // An empty argument array is used because the exception text is logged as the format string.
+      // The exception text is the one argument of a plain "{0}" format, so braces in it are kept.
       string text;
-      object[] args = new object[0];
 
       if (message == null) {
         text = ex.Message;
@@ -34,9 +33,8 @@ namespace CALBETOR.Utilities.IO.Logging {
         text = message + ex.Message;
       }
 
-      // The exception text becomes the format string, so braces in it will make Text throw when it
-      // is formatted later.
-      LogEntry entry = new LogEntry(text, category, Group, Module, verbosity, ex.ToString(), args);
+      object[] args = new object[] { text };
+      LogEntry entry = new LogEntry("{0}", category, Group, Module, verbosity, ex.ToString(), args);
 
       m_LogDaemon.Log(entry);
     }

@@ -86,18 +86,25 @@ namespace CALBETOR.Utilities.IO.Logging
 			var logEntryText = m_LogTextFormatter.FormatLogEntry(logEntry);
 			lock(m_CurrentFileInfoLockObject)
 			{
-				// Refresh is needed because FileInfo caches Length and Exists from its first read.
-				m_CurrentFileInfo.Refresh();
-
-				// A file deleted from outside is replaced by a fresh one.
-				if(!m_CurrentFileInfo.Exists || RotationPredicate(m_CurrentFileInfo))
+				try
 				{
-					RotateTextFile();
+					// Refresh is needed because FileInfo caches Length and Exists from its first read.
+					m_CurrentFileInfo.Refresh();
+
+					// A file deleted from outside is replaced by a fresh one.
+					if(!m_CurrentFileInfo.Exists || RotationPredicate(m_CurrentFileInfo))
+					{
+						RotateTextFile();
+					}
+
+					using(var sw = m_CurrentFileInfo.AppendText())
+					{
+						sw.Write(logEntryText);
+					}
 				}
-
-				using(var sw = m_CurrentFileInfo.AppendText())
+				catch(UnauthorizedAccessException) when(m_IgnoreFilePermissionWriteErrors)
 				{
-					sw.Write(logEntryText);
+					// The entry is dropped rather than failing the logging caller.
 				}
 			}
 		}

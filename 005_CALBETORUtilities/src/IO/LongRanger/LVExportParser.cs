@@ -489,8 +489,8 @@ namespace CALBETOR.Utilities.IO.LongRanger
 		{
 			PushParseState(fs, sb);
 			bool result = false;
-			// Accepts text such as "-1.5e+3". That text must still pass Double.Parse, which uses
-			// the current culture.
+			// Accepts text such as "-1.5e+3". That text must still pass Double.Parse, which reads
+			// it in the invariant culture.
 			if (PEGZeroOrOne(fs, sb, m_sign_rule)
 					  && NumberRule(fs, sb)
 					  && PEGZeroOrOne(fs, sb, m_exponent_rule))
@@ -513,7 +513,7 @@ namespace CALBETOR.Utilities.IO.LongRanger
 			{
 				try
 				{
-					m_cur_numeric_value = Double.Parse(temp_sb.ToString());
+					m_cur_numeric_value = Double.Parse(temp_sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					result = true;
 				}
 				catch (FormatException)
