@@ -519,8 +519,10 @@ namespace CALBETOR.Integration.Controllers
 
             tcpClient.Close();
             // Leaving the loop drops the controller to Disconnected, which sends a disconnected
-            // message if it was Connected.
-            GoToDisconnectedConnectionState();
+            // message if it was Connected. A loop whose client is no longer the current link
+            // (after Disconnect, or a newer connection) leaves the state alone.
+            if (tcpClient == m_TcpClient)
+                GoToDisconnectedConnectionState();
         }
 
         // This is the entry point for processing ICD messages that are XML deserialized by the ReadMessageLoop method.
