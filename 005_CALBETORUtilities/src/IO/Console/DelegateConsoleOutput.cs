@@ -51,7 +51,7 @@ namespace CALBETOR.Utilities.IO.Console
 		/// Gray is passed as foreground and Black as background, matching the parameter order of
 		/// the other constructor.
 		/// </summary>
-		public DelegateConsoleOutput():this(ConsoleColor.Gray, ConsoleColor.Black)
+		public DelegateConsoleOutput():this(m_InternalDefaultForegroundColor, m_InternalDefaultBackgroundColor)
 		{
 
 		}

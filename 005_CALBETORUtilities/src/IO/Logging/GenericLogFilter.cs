@@ -25,10 +25,10 @@ namespace CALBETOR.Utilities.IO.Logging
             set
             {
                 // Clamps to 0..99; 99 is the default and lets every verbosity up to 99 through.
-                if (value < 0)
-                    value = 0;
-                else if (value > 99)
-                    value = 99;
+                if (value < BaseLogger.MinVerbosity)
+                    value = BaseLogger.MinVerbosity;
+                else if (value > BaseLogger.MaxVerbosity)
+                    value = BaseLogger.MaxVerbosity;
 
                 m_VerbosityLevel = value;
             }
@@ -148,7 +148,7 @@ namespace CALBETOR.Utilities.IO.Logging
             EnableErrorCategory = true;
             EnableFatalCategory = true;
 
-            VerbosityLevel = 99;
+            VerbosityLevel = BaseLogger.MaxVerbosity;
 
             IncludedModules = new List<String>();
             ExcludedModules = new List<String>();

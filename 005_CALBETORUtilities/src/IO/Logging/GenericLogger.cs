@@ -33,8 +33,7 @@ namespace CALBETOR.Utilities.IO.Logging {
         text = message + ex.Message;
       }
 
-      object[] args = new object[] { text };
-      LogEntry entry = new LogEntry("{0}", category, Group, Module, verbosity, ex.ToString(), args);
+      LogEntry entry = new LogEntry("{0}", category, Group, Module, verbosity, ex.ToString(), new object[] { text });
 
       m_LogDaemon.Log(entry);
     }

@@ -30,29 +30,27 @@ namespace CALBETOR.Utilities.IO.Logging
         {
             // The capacity is only a starting size; a null Text throws here.
             StringBuilder sb = new StringBuilder(logEntry.Text.Length);
-            // The name says semicolon, but the separator added is ": ", and only when some label
-            // precedes the text.
-            bool attachSemicolon = false; //For formatting: will we have to add a ': ' before the logText?
+            bool attachColon = false; //For formatting: will we have to add a ': ' before the logText?
 
             if (UseDate)
             {
                 sb.Append(logEntry.Time.ToShortDateString());
                 sb.Append(" ");
-                attachSemicolon = true;
+                attachColon = true;
             }
 
             if (UseTime)
             {
                 sb.Append(logEntry.Time.ToLongTimeString());
                 sb.Append(" - ");
-                attachSemicolon = true;
+                attachColon = true;
             }
 
             if (UseCategory)
             {
                 sb.Append(logEntry.Category);
                 sb.Append(" ");
-                attachSemicolon = true;
+                attachColon = true;
             }
 
             if (UseModule)
@@ -60,7 +58,7 @@ namespace CALBETOR.Utilities.IO.Logging
                 sb.Append("[");
                 sb.Append(logEntry.Module);
                 sb.Append("] ");
-                attachSemicolon = true;
+                attachColon = true;
             }
 
             if (UseGroup)
@@ -68,10 +66,10 @@ namespace CALBETOR.Utilities.IO.Logging
                 sb.Append("(");
                 sb.Append(logEntry.Group);
                 sb.Append(") ");
-                attachSemicolon = true;
+                attachColon = true;
             }
 
-            if (attachSemicolon)
+            if (attachColon)
             {
                 sb.Append(": ");
             }

@@ -47,10 +47,10 @@ namespace CALBETOR.Utilities.IO.Logging
                 //Is this a CSV-file?
                 if (m_LogTextFormatter is CSVLogTextFormatter)
                 {
-                    var csVformatter = (CSVLogTextFormatter)m_LogTextFormatter;
+                    var csvFormatter = (CSVLogTextFormatter)m_LogTextFormatter;
                     using (var stream = m_FileInfo.CreateText())
                     {
-                        stream.Write(csVformatter.CSVHeader);
+                        stream.Write(csvFormatter.CSVHeader);
                     }
                 }
             }

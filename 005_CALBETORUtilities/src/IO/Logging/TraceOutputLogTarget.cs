@@ -45,7 +45,7 @@ namespace CALBETOR.Utilities.IO.Logging
             // trace output.
             lock (m_TraceOutLock)
             {
-                Trace.WriteLine(@logText);
+                Trace.WriteLine(logText);
             }
         }
     }
