@@ -121,7 +121,7 @@ namespace CALBETOR.Utilities.Extensions {
             amountAtoB = (float)((location - gs1.Offset) / (gs2.Offset - gs1.Offset));
         }
         
-        Color c = new Color();
+        Color c;
         // Interpolation follows the brush's own mode, so the sample matches what WPF draws: linear
         // scRGB channels, or sRGB bytes otherwise.
         if (gradient.ColorInterpolationMode == ColorInterpolationMode.ScRgbLinearInterpolation) {

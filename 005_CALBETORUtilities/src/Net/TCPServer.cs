@@ -109,13 +109,13 @@ namespace CALBETOR.Utilities.Net
 
                 link.Connect(client);
 
-                EventHandler<TCPLinkEventArgs> tce = TCPLinkConnectedEvent;
-                if (tce != null)
+                EventHandler<TCPLinkEventArgs> handler = TCPLinkConnectedEvent;
+                if (handler != null)
                 {
                     if (this.ASyncTcpLinkThread)
-                        tce.BeginInvoke(this, new TCPLinkEventArgs(link), null, null);
+                        handler.BeginInvoke(this, new TCPLinkEventArgs(link), null, null);
                     else
-                        tce(this, new TCPLinkEventArgs(link));
+                        handler(this, new TCPLinkEventArgs(link));
                 }
 
 

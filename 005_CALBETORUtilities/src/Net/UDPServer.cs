@@ -145,8 +145,8 @@ namespace CALBETOR.Utilities.Net
                 IPEndPoint localUdpEP = new IPEndPoint(IPAddress.Any, m_iUDPPort);
                 state.UDPSocket.Bind(localUdpEP);
 
-                IPEndPoint anyEP = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint tmpRemoteEP = (EndPoint)anyEP;
+                IPEndPoint anyEP = new IPEndPoint(IPAddress.Any, AnyPort);
+                EndPoint tmpRemoteEP = anyEP;
 
                 // tmpRemoteEP only sets the address family for the receive; the real sender is
                 // read in ReceiveCallback.
@@ -207,8 +207,8 @@ namespace CALBETOR.Utilities.Net
                         IPEndPoint localUdpEP = new IPEndPoint(IPAddress.Any, m_iUDPPort);
                         state.UDPSocket.Bind(localUdpEP);
 
-                        IPEndPoint anyEP = new IPEndPoint(IPAddress.Any, 0);
-                        EndPoint tmpRemoteEP = (EndPoint)anyEP;
+                        IPEndPoint anyEP = new IPEndPoint(IPAddress.Any, AnyPort);
+                        EndPoint tmpRemoteEP = anyEP;
 
                         state.UDPSocket.BeginReceiveFrom(state.Buffer, 0, state.Buffer.Length, SocketFlags.None, ref tmpRemoteEP, m_ReceiveCallback, state);
                     }
@@ -422,8 +422,8 @@ namespace CALBETOR.Utilities.Net
         {
             SocketStateObject ss = (SocketStateObject)ar.AsyncState;
 
-            IPEndPoint remoteIPEP = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint remoteEP = (EndPoint)remoteIPEP;
+            IPEndPoint remoteIPEP = new IPEndPoint(IPAddress.Any, AnyPort);
+            EndPoint remoteEP = remoteIPEP;
 
             m_RWRunningLock.EnterReadLock();
 
@@ -454,21 +454,21 @@ namespace CALBETOR.Utilities.Net
 
                 // Received bytes are copied out because the shared buffer is refilled by the next
                 // receive while handlers may still be reading it.
-                byte[] arrrecvd = new byte[recv];
-                Buffer.BlockCopy(ss.Buffer, 0, arrrecvd, 0, recv);
+                byte[] receivedData = new byte[recv];
+                Buffer.BlockCopy(ss.Buffer, 0, receivedData, 0, recv);
 
 
-                NetworkDataReceivedEventArgs ndrea = new NetworkDataReceivedEventArgs(arrrecvd, remoteIPEP.Address, remoteIPEP.Port, m_iUDPPort, DateTime.Now);
+                NetworkDataReceivedEventArgs eventArgs = new NetworkDataReceivedEventArgs(receivedData, remoteIPEP.Address, remoteIPEP.Port, m_iUDPPort, DateTime.Now);
 
                 // The delegate is copied to a local so a handler removed on another thread cannot
                 // make it null between the check and the call.
-                EventHandler<NetworkDataReceivedEventArgs> rde = ReceivedDataEvent;
-                if (rde != null)
+                EventHandler<NetworkDataReceivedEventArgs> handler = ReceivedDataEvent;
+                if (handler != null)
                 {
                     if (this.ASyncReceivedDataThread)
-                        rde.BeginInvoke(this, ndrea, null, null);
+                        handler.BeginInvoke(this, eventArgs, null, null);
                     else
-                        rde(this, ndrea);
+                        handler(this, eventArgs);
                 }
 
 
@@ -582,7 +582,7 @@ namespace CALBETOR.Utilities.Net
                 throw new ArgumentNullException();
 
             UdpClient udpClient = new UdpClient();
-            IPEndPoint anyEP = new IPEndPoint(IPAddress.Any, 0);
+            IPEndPoint anyEP = new IPEndPoint(IPAddress.Any, AnyPort);
 
             try
             {

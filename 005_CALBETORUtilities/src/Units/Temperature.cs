@@ -3,16 +3,16 @@ using System;
 namespace CALBETOR.Utilities.Units {
 	public struct Temperature : IEquatable<Temperature>, IComparable<Temperature> {
 		[NonSerialized]
-		public static readonly Temperature MaxValue = new Temperature(1.7976931348623157E+308);
+		public static readonly Temperature MaxValue = new Temperature(double.MaxValue);
 
 		[NonSerialized]
-		public static readonly Temperature MinValue = new Temperature(-1.7976931348623157E+308);
+		public static readonly Temperature MinValue = new Temperature(double.MinValue);
 
 		[NonSerialized]
 		public static readonly Temperature Zero = default(Temperature);
 
 		[NonSerialized]
-		private const double FahrenheitPerCelcius = 1.8;
+		private const double FahrenheitPerCelsius = 1.8;
 
 		[NonSerialized]
 		private const double CelsiusToFahrenheitShiftAmount = 32.0;
@@ -40,15 +40,15 @@ namespace CALBETOR.Utilities.Units {
 		/// <summary>
 		/// Multiplying by 1.8 overflows to infinity near MaxValue.
 		/// </summary>
-		public double TotalFahrenhiet {
+		public double TotalFahrenheit {
 			get {
-				return this.m_DegreesCelsius * FahrenheitPerCelcius + CelsiusToFahrenheitShiftAmount;
+				return this.m_DegreesCelsius * FahrenheitPerCelsius + CelsiusToFahrenheitShiftAmount;
 			}
 		}
 
 		public double TotalRankine {
 			get {
-				return this.TotalFahrenhiet + FahrenheitToRankineShiftAmount;
+				return this.TotalFahrenheit + FahrenheitToRankineShiftAmount;
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace CALBETOR.Utilities.Units {
 
 		public override string ToString() {
 			// Formats with the current culture, so the decimal separator varies.
-			return string.Format("{0}[°C]", (object)this.TotalCelsius);
+			return string.Format("{0}[°C]", this.TotalCelsius);
 		}
 
 		public static Temperature FromKelvin(double value) {
@@ -91,7 +91,7 @@ namespace CALBETOR.Utilities.Units {
 		}
 
 		public static Temperature FromFahrenheit(double value) {
-			return new Temperature((value - CelsiusToFahrenheitShiftAmount) / FahrenheitPerCelcius);
+			return new Temperature((value - CelsiusToFahrenheitShiftAmount) / FahrenheitPerCelsius);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace CALBETOR.Utilities.Units {
 		/// (491.67 − 32 − 459.67) / 1.8 = 0 °C.
 		/// </summary>
 		public static Temperature FromRankine(double value) {
-			return new Temperature((value - CelsiusToFahrenheitShiftAmount - FahrenheitToRankineShiftAmount) / FahrenheitPerCelcius);
+			return new Temperature((value - CelsiusToFahrenheitShiftAmount - FahrenheitToRankineShiftAmount) / FahrenheitPerCelsius);
 		}
 
 		/// <summary>

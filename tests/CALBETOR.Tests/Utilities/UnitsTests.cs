@@ -33,7 +33,7 @@ namespace CALBETOR.Tests.Utilities
             Assert.Equal(0, Temperature.FromKelvin(273.15).TotalCelsius, 9);
             Assert.Equal(100, Temperature.FromFahrenheit(212).TotalCelsius, 9);
             Assert.Equal(0, Temperature.FromRankine(491.67).TotalCelsius, 9);
-            Assert.Equal(212, Temperature.FromCelsius(100).TotalFahrenhiet, 9);
+            Assert.Equal(212, Temperature.FromCelsius(100).TotalFahrenheit, 9);
             Assert.Equal(30, (Temperature.FromCelsius(20) + Temperature.FromCelsius(10)).TotalCelsius);
             Assert.True(Temperature.FromCelsius(-1) < Temperature.Zero);
         }
