@@ -85,7 +85,7 @@ namespace CALBETOR.Tests
                     Line(user, "Device=Site A", "SubDevice=" + longZone.Substring(0, 80), "Description=" + longText.Substring(0, 2000))
                 }, Recorded);
                 Assert.True(Wait.Until(() => status.All.Count == 3));
-                Assert.All(status.All, m => Assert.Equal(ServerConnectionStatus.Connected, m.status));
+                Assert.All(status.All, m => Assert.Equal(ServerConnectionStatus.Connected, m.Status));
             }
         }
 
@@ -113,7 +113,7 @@ namespace CALBETOR.Tests
                 Assert.StartsWith("The event could not be recorded", error.Description);
                 Assert.Equal("Communications Lost", error.EventText);
                 Assert.Equal("Generic failure\r\n" + error.Description, failure);
-                Assert.Equal(ServerConnectionStatus.Disconnected, status.All.Single().status);
+                Assert.Equal(ServerConnectionStatus.Disconnected, status.All.Single().Status);
             }
         }
 
@@ -140,14 +140,14 @@ namespace CALBETOR.Tests
                 Assert.Equal("onguard.invalid", info.All.Single().Host);
                 Assert.Equal("operator", info.All.Single().Username);
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Gate", "APU1.Z1", "Tamper"));
-                status.WaitFor(m => m.status == ServerConnectionStatus.Disconnected);
+                status.WaitFor(m => m.Status == ServerConnectionStatus.Disconnected);
 
                 Connect(Environment.MachineName, "operator", "pw");
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Gate", "APU1.Z1", "Secure"));
 
                 Assert.True(Wait.Until(() => Recorded.Length == 1));
                 Assert.Equal(Line("operator", "Device=Site A", "SubDevice=Gate", "Description=Secure"), Recorded[0]);
-                status.WaitFor(m => m.status == ServerConnectionStatus.Connected);
+                status.WaitFor(m => m.Status == ServerConnectionStatus.Connected);
             }
         }
 

@@ -132,7 +132,6 @@ namespace CALBETOR.Integration.Controllers
             {
                 LoadingConfiguration = true;
                 SetDefaultConfiguration();
-                LoadingConfiguration = false;
             }
             finally
             {
@@ -377,7 +376,7 @@ namespace CALBETOR.Integration.Controllers
         public virtual void SetCurrentApplicationSettings(ApplicationSettings appSettings)
         {
             // Get current device connections that are no longer included
-            var unusedDevices = new List<ICDDeviceController>();
+            List<ICDDeviceController> unusedDevices;
             // Dialled controllers missing from the new settings are collected under the lock and
             // disconnected outside it, because DisconnectFromDevice takes the lock itself and
             // sends messages.

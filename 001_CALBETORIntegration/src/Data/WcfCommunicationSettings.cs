@@ -14,7 +14,7 @@ namespace CALBETOR.Integration.Data
     {
         #region Private members
         [IgnoreDataMember]
-        private ILog s_log = LogManager.GetLogger(typeof(WcfCommunicationSettings));
+        private static readonly ILog s_log = LogManager.GetLogger(typeof(WcfCommunicationSettings));
         #endregion // Private members
 
         #region Constructor

@@ -6,19 +6,15 @@ namespace CALBETOR.Integration.Messages
     public class ServerConnectionStatusMessage
     {
         #region Constructor
-        /// <summary>
-        /// The property is named status, the same as the parameter, so the assignment needs this to
-        /// reach the property.
-        /// </summary>
         public ServerConnectionStatusMessage(ServerConnectionStatus status)
         {
-            this.status = status;
+            Status = status;
         }
         #endregion //Constructor
         #region Public Properties
 
         //the status of the provider connection
-        public ServerConnectionStatus status { get; private set; }
+        public ServerConnectionStatus Status { get; private set; }
         #endregion //Public Properties
     }
 }

@@ -233,7 +233,7 @@ namespace CALBETOR.Integration.App.Views
             string text = CALBETOR.Integration.App.Globalization.Resources.ServerUnknownConnectionStateText_serverName;
             bool displayErrorImage = false;
 
-            switch(message.status)
+            switch(message.Status)
             {
                 case ServerConnectionStatus.Connected:
                     text = CALBETOR.Integration.App.Globalization.Resources.ServerConnectedText_serverName;

@@ -95,20 +95,20 @@ namespace CALBETOR.Tests.HeadEnd
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Site A", "APU1", "Communications Lost"));
                 Assert.True(Wait.Until(() => m_Server.ReceivedFor("Site A").Count == 4));
                 Assert.Equal(new[] { "Site A:North Fence:ALARM", "Site A:North Fence:FAULTOFF", "Site A::TAMPEROFF", "Site A::COMMFAILON" }, m_Server.ReceivedFor("Site A"));
-                Assert.True(Wait.Until(() => status.All.Last().status == ServerConnectionStatus.Connected));
+                Assert.True(Wait.Until(() => status.All.Last().Status == ServerConnectionStatus.Connected));
 
                 Messenger.Default.Send(new ConnectXProtectServerMessage("127.0.0.1", ClosedPort()));
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Z2", "APU1.Z2", "Fault"));
                 var error = errors.WaitFor(e => true);
                 Assert.Equal("APU1.Z2", error.DeviceName);
                 Assert.Equal("Site A:Z2:FAULTON", error.EventText);
-                Assert.True(Wait.Until(() => status.All.Last().status == ServerConnectionStatus.Disconnected));
+                Assert.True(Wait.Until(() => status.All.Last().Status == ServerConnectionStatus.Disconnected));
 
                 Messenger.Default.Send(new ConnectXProtectServerMessage("127.0.0.1", m_Server.Port));
                 Messenger.Default.Send(new CanonicalDeviceMessage("Site A", "Z2", "APU1.Z2", "Tamper"));
                 Assert.True(Wait.Until(() => m_Server.ReceivedFor("Site A").Count == 5));
                 Assert.Equal("Site A:Z2:TAMPERON", m_Server.ReceivedFor("Site A")[4]);
-                Assert.True(Wait.Until(() => status.All.Last().status == ServerConnectionStatus.Connected));
+                Assert.True(Wait.Until(() => status.All.Last().Status == ServerConnectionStatus.Connected));
             }
         }
 
