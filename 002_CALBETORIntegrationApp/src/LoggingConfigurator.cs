@@ -20,10 +20,10 @@ namespace CALBETOR.Integration.App
         public static bool Configure()
         {
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            string executingDir = Application.Current.Properties["ProgramDataDirectory"] as string;
+            string programDataDirectory = Application.Current.Properties["ProgramDataDirectory"] as string;
 
-            string xmlFilePath = Path.Combine(folder, executingDir, c_DefaultConfigFileName);
-            string logFilePath = Path.Combine(folder, executingDir, c_DefaultLogFileName);
+            string xmlFilePath = Path.Combine(folder, programDataDirectory, c_DefaultConfigFileName);
+            string logFilePath = Path.Combine(folder, programDataDirectory, c_DefaultLogFileName);
 
             return ConfigureFromXmlOrDefaults(xmlFilePath, logFilePath);
         }

@@ -17,7 +17,7 @@ namespace CALBETOR.Integration.App
             var errorMessage = string.Format(AppResources.UnhandledExceptionDialogMessage_type_message,
                                              e.Exception.GetType().Name, e.Exception.Message);
             var errorTitle = string.Format(AppResources.UnhandledExceptionDialogTitle_appname,
-                                           Application.Current.Properties["ApplicationTitle"] as string);
+                                           Application.Current.Properties[CommonAppProperties.ApplicationTitle] as string);
             MessageBox.Show(errorMessage, errorTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
 
             log.ErrorFormat("{0}: {1}", errorTitle, errorMessage);

@@ -24,7 +24,7 @@ namespace CALBETOR.Integration.App.Themes
         public static void AssertResourceKeysAreValid()
         {
             Dictionary<string, string> resourceKeys = new Dictionary<string, string>();
-            FieldInfo[] fields = typeof(CALBETOR.Integration.App.Themes.ResourceKeys).GetFields();
+            FieldInfo[] fields = typeof(ResourceKeys).GetFields();
             foreach(FieldInfo fieldInfo in fields)
             {
                 // IsLiteral selects const fields and leaves out static readonly ones. GetFields

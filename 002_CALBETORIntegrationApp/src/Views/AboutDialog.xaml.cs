@@ -32,7 +32,7 @@ namespace CALBETOR.Integration.App.Views
             // The logo is visible only when the property holds a boxed bool true; a missing or
             // non-bool value collapses it.
             m_GenetecLogo.Visibility = Application.Current.Properties[CommonAppProperties.GenetecLogoVisibility] is bool &&
-                                       (bool)(Application.Current.Properties[CommonAppProperties.GenetecLogoVisibility] as Nullable<bool>)
+                                       (bool)Application.Current.Properties[CommonAppProperties.GenetecLogoVisibility]
                                        ? Visibility.Visible : Visibility.Collapsed;
 
             // A null or non-string EULA property falls back to the built-in licence text.

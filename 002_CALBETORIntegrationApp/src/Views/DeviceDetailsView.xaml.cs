@@ -86,7 +86,7 @@ namespace CALBETOR.Integration.App.Views
             {
                 // Hyperzone devices are detected by exact type-string match, and this disables
                 // Test for them.
-                return ICDDeviceType == "SPIDR Hyperzone";
+                return ICDDeviceType == CanonicalDeviceController.c_HyperzoneDeviceType;
             }
         }
 

@@ -90,7 +90,7 @@ namespace CALBETOR.Integration.App.Views
             Directory.CreateDirectory(ProgramDataPath);
             m_AppDataLocation = Path.Combine(ProgramDataPath, c_AppDataConfigFileName);
 
-            Title = (string)Application.Current.Properties[ "ApplicationTitle" ];
+            Title = (string)Application.Current.Properties[CommonAppProperties.ApplicationTitle];
             // The count shows zero until the first ListDeviceControllersMessage arrives.
             m_TotalDevicesStatusTextBlock.Text = 
                 string.Format(CALBETOR.Integration.App.Globalization.Resources.TotalDevicesStatusBarText_numDevices, 0);
@@ -254,7 +254,7 @@ namespace CALBETOR.Integration.App.Views
             {
                 // Every status text has a {0} placeholder, which is filled with the HeadEndTitle
                 // application property.
-                m_ServerConnectionStatus.Text = string.Format(text, (string)Application.Current.Properties["HeadEndTitle"]);
+                m_ServerConnectionStatus.Text = string.Format(text, (string)Application.Current.Properties[CommonAppProperties.HeadEndTitle]);
                 m_ServerDisconnectedImage.Visibility = displayErrorImage == true ? 
                     System.Windows.Visibility.Visible : 
                     System.Windows.Visibility.Hidden;
@@ -322,9 +322,9 @@ namespace CALBETOR.Integration.App.Views
                 MessageBoxResult result =
                     MessageBox.Show(
                         string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogMessage_appname_headend,
-                                        (string)Application.Current.Properties[ "ApplicationTitle" ],
-                                        (string)Application.Current.Properties[ "HeadEndTitle" ]),
-                        string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[ "ApplicationTitle" ]),
+                                        (string)Application.Current.Properties[CommonAppProperties.ApplicationTitle],
+                                        (string)Application.Current.Properties[CommonAppProperties.HeadEndTitle]),
+                        string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[CommonAppProperties.ApplicationTitle]),
                         MessageBoxButton.YesNo, 
                         MessageBoxImage.Question);
                 
@@ -344,8 +344,8 @@ namespace CALBETOR.Integration.App.Views
         {
             MessageBoxResult result =
                     MessageBox.Show(string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseEditorWarningDialogMessage_appname,
-                                    (string)Application.Current.Properties[ "ApplicationTitle" ]),
-                        string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[ "ApplicationTitle" ]),
+                                    (string)Application.Current.Properties[CommonAppProperties.ApplicationTitle]),
+                        string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[CommonAppProperties.ApplicationTitle]),
                         MessageBoxButton.YesNo,
                         MessageBoxImage.Question);
 
@@ -357,8 +357,8 @@ namespace CALBETOR.Integration.App.Views
             {
                 MessageBoxResult failStartServiceResult =
                         MessageBox.Show(string.Format(CALBETOR.Integration.App.Globalization.Resources.StartServiceFailedMessage_headend,
-                                        (string)Application.Current.Properties[ "HeadEndTitle" ]),
-                            string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[ "ApplicationTitle" ]),
+                                        (string)Application.Current.Properties[CommonAppProperties.HeadEndTitle]),
+                            string.Format(CALBETOR.Integration.App.Globalization.Resources.CloseAppWarningDialogTitle, (string)Application.Current.Properties[CommonAppProperties.ApplicationTitle]),
                             MessageBoxButton.YesNo,
                             MessageBoxImage.Error);
 
