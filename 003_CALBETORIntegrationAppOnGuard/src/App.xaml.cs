@@ -48,13 +48,13 @@ namespace CALBETOR.Integration.App.OnGuard
             Globalization.Resources.Culture = System.Globalization.CultureInfo.CurrentCulture;
 
             // Set up properties to alter the default app behaviour
-            Current.Properties["ApplicationTitle"] = ApplicationTitle;
-            Current.Properties["HeadEndTitle"] = @"Lenel OnGuard";
+            Current.Properties[CommonAppProperties.ApplicationTitle] = ApplicationTitle;
+            Current.Properties[CommonAppProperties.HeadEndTitle] = @"Lenel OnGuard";
             Current.Properties["ProgramDataDirectory"] = ProgramDataDirectory;
             Current.Properties["UserManualFilename"] = @"AN-ESW-001 Northwind Perimeter OnGuard Integrator.pdf";
             // Shared properties let common views read per-integration values without referring to
             // this class.
-            Current.Properties["ReportedDeviceNameMaxLength"] = 80;
+            Current.Properties[CommonAppProperties.ReportedDeviceNameMaxLength] = DataConduITController.c_MaxDataConduITMessageFieldLength;
             Current.Properties["FileExportEventListMenuItemVisibility"] = Visibility.Collapsed;
 
             // Create controllers
@@ -132,12 +132,12 @@ namespace CALBETOR.Integration.App.OnGuard
             MessageBus.Send(new SaveConfigurationMessage(mainWindow.AppDataLocation));
 
             // Save port for service
-            int num;
+            int port;
             // An empty port text fails to parse, and a port outside 1 to 65535 is not taken; the
             // stored port is then left unchanged.
-            if (int.TryParse(configDialog.txtPort.Text, out num) && num > 0 && num <= 65535)
+            if (int.TryParse(configDialog.txtPort.Text, out port) && port > 0 && port <= 65535)
             {
-                serviceSettings.Port = num;
+                serviceSettings.Port = port;
                 serviceSettings.Save(serviceSettingsFile);
             }
         }

@@ -104,8 +104,7 @@ namespace CALBETOR.Integration.App.OnGuard
                             // The elevated copy must get "-s" again so it repeats the stop; this
                             // unelevated process always returns afterwards, whether or not the
                             // relaunch succeeded.
-                            var arguments = "-s";
-                            RunAsAdministrator(arguments);
+                            RunAsAdministrator("-s");
                         }
                         catch (Win32Exception ex)
                         {

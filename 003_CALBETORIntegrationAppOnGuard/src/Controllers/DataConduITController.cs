@@ -167,8 +167,7 @@ namespace CALBETOR.Integration.App.OnGuard.Controllers
                 var path = new ManagementPath("Lnl_IncomingEvent");
                 var options = new ObjectGetOptions();
 
-                var mc = new ManagementClass(scope, path, options);
-                return mc;
+                return new ManagementClass(scope, path, options);
             }
             catch (Exception ex)
             {
