@@ -27,8 +27,8 @@ namespace CALBETOR.Integration.App.XProtect
       Globalization.Resources.Culture = System.Globalization.CultureInfo.CurrentCulture;
 
       // Set up properties to alter the default app behaviour
-      Current.Properties["ApplicationTitle"] = ApplicationTitle;
-      Current.Properties["HeadEndTitle"] = @"Milestone XProtect";
+      Current.Properties[CommonAppProperties.ApplicationTitle] = ApplicationTitle;
+      Current.Properties[CommonAppProperties.HeadEndTitle] = @"Milestone XProtect";
       Current.Properties["ProgramDataDirectory"] = ProgramDataDirectory;
       Current.Properties["UserManualFilename"] = @"Northwind Perimeter XProtect Integrator.pdf";
 

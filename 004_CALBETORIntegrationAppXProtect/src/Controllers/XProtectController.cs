@@ -61,7 +61,7 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
       {
         if (addQuotes)
         {
-          return '\u0022' + apuName + ':' + zoneName + ':' + eventName + '\u0022';
+          return '"' + apuName + ':' + zoneName + ':' + eventName + '"';
         }
         else
         {
@@ -93,10 +93,10 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
               return GenericEventName.FAULTOFF.ToString();
             }
           
-          case "Communications Lost":
+          case CanonicalDeviceController.c_CommunicationsLost:
             return GenericEventName.COMMFAILON.ToString();
             
-          case "Communications Restored":
+          case CanonicalDeviceController.c_CommunicationsRestored:
             return GenericEventName.COMMFAILOFF.ToString();
         }
         // An unknown event name still produces a message, ending in an empty event part, for
@@ -169,12 +169,12 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
 
       // Holds the event that was in flight so the catch clauses can report which test message
       // failed.
-      string tempTextHolder = null;  // just used for logging in catch clauses
+      string testEvent = null;  // just used for logging in catch clauses
       try
       {
         foreach (var text in testMessages)
         {
-          tempTextHolder = text;
+          testEvent = text;
 
           string zoneName = CanonicalDeviceController.Instance.GetReportedName(message.DeviceName);
           var canonicalMessage = new CanonicalDeviceMessage(CanonicalDeviceController.Instance.GetReportedName(message.RootDeviceName), zoneName, message.DeviceName, text);
@@ -185,10 +185,10 @@ namespace CALBETOR.Integration.App.XProtect.Controllers
       }
       catch (SocketException se)
       {
-        var xProtectErrorMessage = new XProtectErrorMessage(se, message.DeviceName, tempTextHolder);
+        var xProtectErrorMessage = new XProtectErrorMessage(se, message.DeviceName, testEvent);
         if (message.TestFailureAction != null)
         {
-          message.TestFailureAction(string.Format("Test failure:\r\n{0}\r\nSending message '{1}' to '{2}'", se.Message, tempTextHolder, message.DeviceName));
+          message.TestFailureAction(string.Format("Test failure:\r\n{0}\r\nSending message '{1}' to '{2}'", se.Message, testEvent, message.DeviceName));
         }
         MessageBus.Send(xProtectErrorMessage);
       }
